@@ -1,0 +1,43 @@
+namespace DMTransferClient
+{
+    using System;
+    using System.Data;
+    using System.Data.SqlClient;
+    using System.Linq;
+    using System.Windows;
+
+    public class SettingsWriter : ISettingsWriter
+    {
+        private NHibernate.ISessionFactory _sf;
+        public SettingsWriter(NHibernate.ISessionFactory sf)
+        {
+            _sf = sf;
+        }
+
+        public void SaveSettings(Guid customerId, string documasterServerUrl, string userName, string password, bool activateDM)
+        {
+            try
+            {
+                using (var sess = _sf.OpenSession())
+                using (var tx = sess.BeginTransaction(IsolationLevel.Serializable))
+                {
+                    LabSakData.Entities.DocumasterSettings settings = sess.Query<LabSakData.Entities.DocumasterSettings>().Select(s => s).FirstOrDefault();
+                    if (settings == null)
+                        settings = new LabSakData.Entities.DocumasterSettings();
+                    settings.Id = customerId;
+                    settings.Activate = activateDM;
+                    settings.Password = password;
+                    settings.Url = documasterServerUrl;
+                    settings.Username = userName;
+                    sess.SaveOrUpdate(settings);
+                    tx.Commit();
+
+                }
+            }
+            catch (Exception ex)
+            {
+                MessageBox.Show(ex.Message);
+            }
+        }
+    }
+}
