@@ -579,9 +579,9 @@ namespace LabsakPdfClient
         }
         
         /// <summary>
-        /// Database-held files only get a stream set; they are never uploaded or added to Filelist.
-        /// With DocInDatabase true, Filelist stays empty, no order is placed, and the result is
-        /// false.
+        /// Uploads each file, from the document folder or with DocInDatabase from tbDokumenter, and
+        /// orders the uploads merged into one pdf mailed to EmailTo. A file that can't be read is
+        /// left out; with none uploaded no order is placed, and the result is false.
         /// </summary>
         public bool OrderPdfByEmail(string EmailTo, string Filename, RemoteFileInfo[] filestomerge,bool DocInDatabase)
         {
@@ -601,8 +601,12 @@ namespace LabsakPdfClient
                     {
                         byte[] Filedata = GetDocData(fileinfo.DocId);
                         if (Filedata != null)
+                        {
                             fileinfo.FileByteStream = new MemoryStream(Filedata);
-
+                            RemoteSimpleFileInfo1 filename = client.UploadMergeFile(fileinfo);
+                            if (filename.FileName != "")
+                                Filelist.Add(new RemoteSimpleFileInfo { FileName = filename.FileName });
+                        }
                     }
                     else
                     {
