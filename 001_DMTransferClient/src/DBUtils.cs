@@ -91,6 +91,24 @@ namespace DMTransferClient {
         }
 
         /// <summary>
+        /// The same on the session's connection, inside its transaction, so that the rows written in
+        /// that transaction are seen rather than waited on.
+        /// </summary>
+        static public T GetScalarFromSql<T>(NHibernate.ISession session,string sql,params SqlParameter[] parameters) {
+            T retVal = default(T);
+            using(var com = session.Connection.CreateCommand()) {
+                NHibernate.SessionExtensions.GetCurrentTransaction(session).Enlist(com);
+                com.CommandText = sql;
+                com.Parameters.AddRange(parameters);
+                object ret = com.ExecuteScalar();
+                if(ret != null && ret != DBNull.Value) {
+                    retVal = (T)ret;
+                }
+            }
+            return retVal;
+        }
+
+        /// <summary>
         /// Returns ExecuteNonQuery's affected-row count, which is -1 when the statement or
         /// procedure runs with SET NOCOUNT ON.
         /// </summary>

@@ -165,9 +165,10 @@ namespace DMTransferClient
                 // Must run before any HttpClient or wrapper is created, because they all capture
                 // _BaseUrl at construction.
                 LookupDMProxyUrl();
-                // Reset so that a repeated Init does not keep the archives read by the previous
-                // run.
+                // Reset so that a repeated Init does not keep the archives and series read by the
+                // previous run.
                 _Archives = new List<Archive>();
+                DMSeries = new List<DTO.DocumasterSerie>();
                 // Logging is configured from the database before the first logger is fetched; _log
                 // is null until this line, so code that logs must not run earlier.
                 LogFactory.Configure(LabSakConnectionString);
@@ -569,12 +570,11 @@ namespace DMTransferClient
 
         /// <summary>
         /// Case numbers take the form "YY/NNNNN" and are numbered per archive per calendar year;
-        /// the substring reads five digits starting after the first four characters of the current
-        /// maximum.
+        /// the substring reads the five digits after the "YY/" of the current maximum.
         /// </summary>
         string GetNextNumber(int ArkivId)
         {
-            var NextYear = DateTime.Now.Year.ToString("YY");
+            var NextYear = DateTime.Now.ToString("yy");
             string nextNr = NextYear + "/00001";
 
             DateTime firsDate = new DateTime(DateTime.Now.Year, 1, 1);
@@ -585,13 +585,13 @@ namespace DMTransferClient
                 new SqlParameter("EndDate", lastDate),
                 new SqlParameter("ArkivId", ArkivId));
 
-            if (omax != string.Empty)
+            if (!string.IsNullOrEmpty(omax))
             {
                 //Find lopenr
-                int lopeNr = int.Parse(omax.Substring(4, 5));
+                int lopeNr = int.Parse(omax.Substring(3, 5));
                 lopeNr++;
 
-                nextNr = string.Format("{0}/{1}", DateTime.Now.Year.ToString("YY"), lopeNr.ToString().PadLeft(5, '0'));
+                nextNr = string.Format("{0}/{1}", DateTime.Now.ToString("yy"), lopeNr.ToString().PadLeft(5, '0'));
             }
             return nextNr;
         }
@@ -600,16 +600,16 @@ namespace DMTransferClient
         /// Running numbers take the form "NNNNNN/YY", so the first six characters of the maximum
         /// hold the counter.
         /// </summary>
-        string GenerateLopenr(int ArkivId)
+        string GenerateLopenr(ISession session, int ArkivId)
         {
-            var thisYear = DateTime.Now.Year.ToString("YY");
+            var thisYear = DateTime.Now.ToString("yy");
             string nextLope = string.Format("{0}/{1}", "000001", thisYear);
 
-            var omax = DBUtils.GetScalarFromSql<string>(_LabSakSettings.LabSakConnectionString, "SELECT Max(DokLøpeNr) FROM tbDokumenter WHERE LøpeÅr = @LopeAar AND AListeId = @ArkivId", false,
+            var omax = DBUtils.GetScalarFromSql<string>(session, "SELECT Max(DokLøpeNr) FROM tbDokumenter WHERE LøpeÅr = @LopeAar AND AListeId = @ArkivId",
                 new SqlParameter("LopeAar", thisYear),
                 new SqlParameter("ArkivId", ArkivId));
 
-            if (omax != string.Empty)
+            if (!string.IsNullOrEmpty(omax))
             {
                 //Find lopenr
                 int lopeNr = int.Parse(omax.Substring(0, 6));
@@ -622,17 +622,17 @@ namespace DMTransferClient
 
         /// <summary>
         /// The document number is the case number followed by "-NNN"; the counter is read at
-        /// positions 9 to 11, which matches only case numbers nine characters long.
+        /// positions 9 to 11, which matches case numbers eight characters long ("YY/NNNNN").
         /// </summary>
-        string GenerateDocNr(int ArkivId, string SakNr)
+        string GenerateDocNr(ISession session, int ArkivId, string SakNr)
         {
             string nextDocNr = string.Format("{0}-{1}", SakNr, "001");
 
-            var omax = DBUtils.GetScalarFromSql<string>(_LabSakSettings.LabSakConnectionString, "SELECT Max(DokumentNr) FROM tbDokumenter WHERE SakNr=@SakNr AND AListeId = @ArkivId", false,
+            var omax = DBUtils.GetScalarFromSql<string>(session, "SELECT Max(DokumentNr) FROM tbDokumenter WHERE SakNr=@SakNr AND AListeId = @ArkivId",
                 new SqlParameter("SakNr", SakNr),
                 new SqlParameter("ArkivId", ArkivId));
 
-            if (omax != string.Empty)
+            if (!string.IsNullOrEmpty(omax))
             {
                 int docNr = int.Parse(omax.Substring(9, 3)) + 1;
                 nextDocNr = string.Format("{0}-{1}", SakNr, docNr.ToString().PadLeft(3, '0'));
@@ -643,9 +643,7 @@ namespace DMTransferClient
 
         string GenerateFileName(string oldDocName, int newDocId)
         {
-            // Path.GetExtension already includes the dot, so with the extra "." the name comes out
-            // as e.g. 42 and "a.pdf" giving "0000042..pdf".
-            return string.Format("{0}.{1}", newDocId.ToString().PadLeft(7, '0'), Path.GetExtension(oldDocName));
+            return string.Format("{0}{1}", newDocId.ToString().PadLeft(7, '0'), Path.GetExtension(oldDocName));
         }
 
         void MakeFileCopy(string sourceFile, string destinationFile)
@@ -655,8 +653,8 @@ namespace DMTransferClient
 
         /// <summary>
         /// "Reopening" creates a new case with a new number and status "B" that copies the old
-        /// case's fields; the old case itself is left unchanged. An unknown id commits nothing and
-        /// still reports the default result.
+        /// case's fields and its documents, files included; the old case itself is left unchanged.
+        /// An unknown id commits nothing and still reports the default result.
         /// </summary>
         public LabSakResult ReopenCase(int AlistId, int ACaseId)
         {
@@ -697,6 +695,16 @@ namespace DMTransferClient
 
                             session.Save(newCase);
 
+                            // Each copy is saved before the next one is numbered, and the numbers are
+                            // read inside this transaction, so every copy gets its own.
+                            foreach (Dokument doc in session.Query<Dokument>().Where(d => d.AListeId == thisCase.AlisteId.Id && d.SakNr == thisCase.Saksnummer).ToList())
+                            {
+                                Dokument newDoc = CreateNewDoc(session, newCase, doc);
+                                session.Save(newDoc);
+                                newDoc.Navn = GenerateFileName(doc.Navn, newDoc.ID);
+                                MakeFileCopy(doc.Navn, newDoc.Navn);
+                            }
+
                             transaction.Commit();
                         }
                     }
@@ -724,7 +732,7 @@ namespace DMTransferClient
         /// Copies a document into a new case with fresh running and document numbers; recipients
         /// are copied as new objects so the copy does not share rows with the source.
         /// </summary>
-        Dokument CreateNewDoc(ArkivSak newSak, Dokument doc)
+        Dokument CreateNewDoc(ISession session, ArkivSak newSak, Dokument doc)
         {
             Dokument newDoc = new Dokument();
             newDoc.AListeId = doc.AListeId;
@@ -736,15 +744,15 @@ namespace DMTransferClient
             newDoc.A_Telefon = doc.A_Telefon;
             newDoc.Beskrivelse = doc.Beskrivelse;
             newDoc.Dato = doc.Dato;
-            newDoc.DokLøpeNr = GenerateLopenr(doc.AListeId);
+            newDoc.DokLøpeNr = GenerateLopenr(session, doc.AListeId);
             newDoc.DokType = doc.DokType;
-            newDoc.DokumentNr = GenerateDocNr(doc.AListeId, newSak.Saksnummer);
+            newDoc.DokumentNr = GenerateDocNr(session, doc.AListeId, newSak.Saksnummer);
             newDoc.DType = doc.DType;
             newDoc.Gradering = doc.Gradering;
             newDoc.Hjemmel = doc.Hjemmel;
             newDoc.JournalDato = doc.JournalDato;
             newDoc.JournalEnhet = doc.JournalEnhet;
-            newDoc.LøpeÅr = doc.LøpeÅr;
+            newDoc.LøpeÅr = DateTime.Now.ToString("yy");
             newDoc.Navn = doc.Navn;
             newDoc.NøkkelOrd1 = doc.NøkkelOrd1;
             newDoc.NøkkelOrd2 = doc.NøkkelOrd2;

@@ -68,6 +68,8 @@ namespace DMTransferClient
 
             Hierarchy hierarchy = (Hierarchy)(LogManager.GetRepository());
 
+            // Init may run again; the appenders of the earlier run would write every line twice.
+            hierarchy.Root.RemoveAllAppenders();
             hierarchy.Root.AddAppender(appender);
             hierarchy.Root.Level = log4net.Core.Level.All;
             hierarchy.Configured = true;

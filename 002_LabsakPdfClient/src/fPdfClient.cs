@@ -22,7 +22,7 @@ namespace LabsakPdfClient
             que = new PdfQue(settings.LabSakConnectionString, settings.UserId, settings.DocumentPath);
             if (Directory.Exists(settings.DocumentPath))
             {
-                fileWatcher.Path = settings.DocumentPath;
+                fileWatcher.Path = settings.DocumentPath.Replace('\\', Path.DirectorySeparatorChar);
                 fileWatcher.EnableRaisingEvents = true;
             }
             else
