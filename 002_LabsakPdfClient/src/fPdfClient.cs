@@ -1,6 +1,7 @@
 using log4net;
 using System;
 using System.IO;
+using System.Threading;
 using System.Windows.Forms;
 
 namespace LabsakPdfClient
@@ -50,16 +51,31 @@ namespace LabsakPdfClient
         private void timer_Tick(object sender, EventArgs e)
         {
             timer.Stop();
-            que.ProcessQue();
-            que.ProcessGroupedDocsForMerging();
+            WithoutSyncContext(() => { que.ProcessQue(); que.ProcessGroupedDocsForMerging(); });
             LoadQue();
             timer.Start();
         }
 
         private void fileWatcher_Changed(object sender, FileSystemEventArgs e)
         {
-            que.ProcessFile(e.FullPath);
+            WithoutSyncContext(() => que.ProcessFile(e.FullPath));
             LoadQue();
+        }
+
+        // Mono's HttpWebRequest resumes on the captured SynchronizationContext, which the blocking
+        // PDF service calls hold up on this thread; so the queue is worked without one.
+        private static void WithoutSyncContext(Action work)
+        {
+            SynchronizationContext context = SynchronizationContext.Current;
+            SynchronizationContext.SetSynchronizationContext(null);
+            try
+            {
+                work();
+            }
+            finally
+            {
+                SynchronizationContext.SetSynchronizationContext(context);
+            }
         }
 
         private void btnClearQue_Click(object sender, EventArgs e)
