@@ -156,7 +156,7 @@ namespace DMTransferClient
                     // without an id means the case file is closed after its documents are sent.
                     if (o.Status == "A")
                     {
-                        if (o.DocumasterId != Guid.Empty)
+                        if (o.DocumasterId != null)
                         {
                             return result;
                         }

@@ -22,6 +22,8 @@ namespace DMTransferClient {
             _LabsakSettings = setting;
             _queHandler = qh;
             _Archives = archives;
+            this.Utvalg = new ObservableCollection<Utvalg>();
+            this.Protocols = new ObservableCollection<Protocol>();
             this.DataContext = this;
         }
 
@@ -33,11 +35,11 @@ namespace DMTransferClient {
         }
 
         /// <summary>
-        /// Protocols must exist before GetUtvalg, because selecting the first committee raises
-        /// SelectionChanged, which clears and refills Protocols.
+        /// The collections are filled in place: they are created before DataContext is set, so
+        /// the bindings keep them. Selecting the first committee raises SelectionChanged, which
+        /// clears and refills Protocols.
         /// </summary>
         public void Init() {
-            this.Protocols = new ObservableCollection<Protocol>();
             GetUtvalg();
         }
 
@@ -45,7 +47,7 @@ namespace DMTransferClient {
         /// With no committees nothing is selected and the meeting list stays empty.
         /// </summary>
         private void GetUtvalg() {
-            Utvalg = new ObservableCollection<Utvalg>();
+            Utvalg.Clear();
             var reader = DBUtils.GetReaderFromSql(this._LabsakSettings.LabSakConnectionString,
                                         "SELECT Id,Navn FROM tbUtvalg ORDER BY Navn",false,
                                         new List<SqlParameter>().ToArray());
