@@ -328,14 +328,23 @@ namespace DMTransferClient
                 ExternalSystem = "Labsak",
                 IdpServerUrl = idpUrl
             };
+            await PostSettings(_BaseUrl, _LabSakSettings.CustomerId, settings);
+        }
+
+        /// <summary>
+        /// Posts the settings to the web service; SaveSettings and the settings window both save
+        /// through here.
+        /// </summary>
+        internal static async Task<HttpResponseMessage> PostSettings(string baseUrl, Guid customerId, DocumasterModels.DMCustomerSettings settings)
+        {
             using (var httpClient = new HttpClient())
             {
-                httpClient.BaseAddress = new Uri(_BaseUrl);
+                httpClient.BaseAddress = new Uri(baseUrl);
                 // Both calls to the web service authenticate with a server token for the same
                 // audience.
                 var serverToken = TokenHelper.GetServerAuthHeader("acta.api");
                 httpClient.DefaultRequestHeaders.Authorization = new System.Net.Http.Headers.AuthenticationHeaderValue("Bearer", serverToken);
-                var result = await httpClient.PostAsJsonAsync<DocumasterModels.DMCustomerSettings>("api/" + _LabSakSettings.CustomerId.ToString() + "/Customer/SaveDocumasterSettings", settings);
+                return await httpClient.PostAsJsonAsync<DocumasterModels.DMCustomerSettings>("api/" + customerId.ToString() + "/Customer/SaveDocumasterSettings", settings);
             }
         }
 

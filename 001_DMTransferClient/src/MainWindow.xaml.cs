@@ -8,7 +8,6 @@ using System.Net.Http;
 using System.Threading.Tasks;
 using System.Windows;
 using System.Windows.Threading;
-using CommonUtils;
 using DMTransferClient.DTO;
 using DocumasterIntegration;
 using log4net;
@@ -228,14 +227,8 @@ namespace DMTransferClient
 
         private async Task<HttpResponseMessage> PushSettings(DocumasterModels.DMCustomerSettings settings)
         {
-            using (var httpClient = new HttpClient())
-            {
-                httpClient.BaseAddress = new Uri(_BaseUrl);
-                var serverToken = TokenHelper.GetServerAuthHeader("acta.api");
-                httpClient.DefaultRequestHeaders.Authorization = new System.Net.Http.Headers.AuthenticationHeaderValue("Bearer", serverToken);
-                var response = await httpClient.PostAsJsonAsync<DocumasterModels.DMCustomerSettings>("api/" + _LabSakSettings.CustomerId.ToString() + "/Customer/SaveDocumasterSettings", settings);
-                return response.EnsureSuccessStatusCode();
-            }
+            var response = await DMClient.PostSettings(_BaseUrl, _LabSakSettings.CustomerId, settings);
+            return response.EnsureSuccessStatusCode();
         }
     }
 }
