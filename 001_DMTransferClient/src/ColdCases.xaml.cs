@@ -61,8 +61,9 @@ namespace DMTransferClient {
                         "Overfør arkivsaker", MessageBoxButton.OK, MessageBoxImage.Information);
                 }
                 ProgressVisibility = Visibility.Collapsed;
-            } catch (Exception) {
-                ;
+            } catch (Exception ex) {
+                ProgressVisibility = Visibility.Collapsed;
+                MessageBox.Show((e.Error ?? ex).Message);
             }
         }
 

@@ -152,10 +152,10 @@ namespace DMTransferClient {
                             break;
                         }
                     }
-                    _queHandler.CloseMeetingCasefile(aListeId,aMeeting.Id);
-                    // tbMøter and the in-memory Protocol are flagged only when the last document
-                    // sent succeeded.
+                    // The meeting case file is closed, and tbMøter and the in-memory Protocol are
+                    // flagged, only when the last document sent succeeded.
                     if(transferOk == true) {
+                        _queHandler.CloseMeetingCasefile(aListeId,aMeeting.Id);
                         DBUtils.Execute(_LabsakSettings.LabSakConnectionString,@"UPDATE tbMøter SET Protokoll=@Protokoll WHERE Id = @Id",false,
                                                new SqlParameter("Protokoll",true),
                                                 new SqlParameter("Id",aMeeting.Id));

@@ -15,7 +15,8 @@ namespace DMTransferClient {
 
         /// <summary>
         /// Returns an open reader; its connection closes only when the reader is closed. Callers
-        /// must close it, also on error, or the connection stays open.
+        /// must close it, also on error, or the connection stays open. If the query itself fails,
+        /// the connection is closed here before the error is thrown on.
         /// </summary>
         static public IDataReader GetReaderFromSql(string connectionString,string sql,bool isStoredProc,params SqlParameter[] parameters) { 
             SqlConnection con = GetConnection(connectionString);
@@ -27,7 +28,12 @@ namespace DMTransferClient {
             foreach (SqlParameter sp in parameters) {
                 cmd.Parameters.Add(sp);
             }
-            return cmd.ExecuteReader(CommandBehavior.CloseConnection);
+            try {
+                return cmd.ExecuteReader(CommandBehavior.CloseConnection);
+            } catch {
+                con.Dispose();
+                throw;
+            }
         }
 
         /// <summary>

@@ -116,6 +116,7 @@ namespace DMTransferClient
                 {
                     _BaseUrl = url;
                 }
+                db.Close();
             }
             catch (Exception ex)
             {
@@ -136,8 +137,8 @@ namespace DMTransferClient
         }
 
         /// <summary>
-        /// Returns Guid.Empty when the table is empty or the query fails, which Init treats as "no
-        /// customer registered yet".
+        /// Returns Guid.Empty when the table is empty, which Init treats as "no customer registered
+        /// yet"; a failed query is thrown on, so that Init does not make a new id in its place.
         /// </summary>
         private Guid GetCustomerId(string connectionstring)
         {
@@ -148,7 +149,7 @@ namespace DMTransferClient
             }
             catch (Exception ex)
             {
-
+                throw;
             }
 
             return result;
@@ -165,10 +166,11 @@ namespace DMTransferClient
                 // Must run before any HttpClient or wrapper is created, because they all capture
                 // _BaseUrl at construction.
                 LookupDMProxyUrl();
-                // Reset so that a repeated Init does not keep the archives and series read by the
-                // previous run.
+                // Reset so that a repeated Init does not keep the archives, series and queue handler
+                // of the previous run.
                 _Archives = new List<Archive>();
                 DMSeries = new List<DTO.DocumasterSerie>();
+                _qh = null;
                 // Logging is configured from the database before the first logger is fetched; _log
                 // is null until this line, so code that logs must not run earlier.
                 LogFactory.Configure(LabSakConnectionString);
@@ -184,6 +186,7 @@ namespace DMTransferClient
                 _sf = Fluently.Configure().Database(MsSqlConfiguration.MsSql2005.ConnectionString(LabSakConnectionString)).Mappings(m => m.FluentMappings.AddFromAssemblyOf<Dokument>()).BuildSessionFactory();
 
                 Globals.Sessionfactory = _sf;
+                _connection?.Dispose();
                 _connection = new SqlConnection(LabSakConnectionString);
 
                 _sw = new SettingsWriter(_sf);
@@ -587,9 +590,9 @@ namespace DMTransferClient
             string nextNr = NextYear + "/00001";
 
             DateTime firsDate = new DateTime(DateTime.Now.Year, 1, 1);
-            DateTime lastDate = new DateTime(DateTime.Now.Year, 12, 31);
+            DateTime lastDate = new DateTime(DateTime.Now.Year + 1, 1, 1);
 
-            var omax = DBUtils.GetScalarFromSql<string>(_LabSakSettings.LabSakConnectionString, "SELECT Max(Saksnummer) FROM tbArkivsaker WHERE Saksdato >= @StartDate AND Saksdato <= @EndDate AND AListeId = @ArkivId", false,
+            var omax = DBUtils.GetScalarFromSql<string>(_LabSakSettings.LabSakConnectionString, "SELECT Max(Saksnummer) FROM tbArkivsaker WHERE Saksdato >= @StartDate AND Saksdato < @EndDate AND AListeId = @ArkivId", false,
                 new SqlParameter("StartDate", firsDate),
                 new SqlParameter("EndDate", lastDate),
                 new SqlParameter("ArkivId", ArkivId));

@@ -22,7 +22,10 @@ namespace DMTransferClient
                 using (var tx = sess.BeginTransaction(IsolationLevel.Serializable))
                 {
                     LabSakData.Entities.DocumasterSettings settings = sess.Query<LabSakData.Entities.DocumasterSettings>().Select(s => s).FirstOrDefault();
-                    if (settings == null)
+                    // A stored row's id cannot be altered, so a row under another id is replaced.
+                    if (settings != null && settings.Id != customerId)
+                        sess.Delete(settings);
+                    if (settings == null || settings.Id != customerId)
                         settings = new LabSakData.Entities.DocumasterSettings();
                     settings.Id = customerId;
                     settings.Activate = activateDM;

@@ -26,7 +26,7 @@ namespace DMTransferClient.Helpers
             }
 
             _scopes = scopes;
-            _client = new TokenClient(new Uri(identityserver).ToString() + "/connect/token")
+            _client = new TokenClient(new Uri(identityserver).ToString().TrimEnd('/') + "/connect/token")
             {
                 AuthenticationStyle = AuthenticationStyle.PostValues,
                 ClientId = clientId,
@@ -69,6 +69,10 @@ namespace DMTransferClient.Helpers
                     if (cachedToken.Expiry < DateTime.Now)
                     {
                         var tokenResponse = _client.RequestResourceOwnerPasswordAsync("<service-username>", "<service-password>", _scopes).Result;
+                        if (!string.IsNullOrWhiteSpace(tokenResponse.Error))
+                        {
+                            throw new Exception(tokenResponse.Error);
+                        }
                         _cache[key] = cachedToken = new TokenCache()
                         {
                             AccessToken = tokenResponse.AccessToken,
