@@ -28,19 +28,20 @@ namespace LabsakPdfClient
 
         /// <summary>
         /// Errors opening the connection are logged and swallowed, so an instance can exist with a
-        /// closed or unusable connection. Later methods reopen it when its state is Closed.
+        /// closed or unusable connection. Later methods reopen it when its state is Closed; the
+        /// document path and user id are kept before the connection is opened, so they hold then.
         /// </summary>
         public PdfQue(string ConnectionString,int UserId, string DocumentPath)
         {
             try
             {
-                _LabSakConnection = new OleDbConnection(ConnectionString);
-                _LabSakConnection.Open();
                 _DocumentPath = DocumentPath;
                 _UserId = UserId;
                 // Set only when the connection string names the SQLOLEDB.1 provider, matching how
                 // ProgramSettings chooses between the SQL Server and Jet connection strings.
                 m_bIsSql = ConnectionString.ToUpper().Contains("SQLOLEDB.1");
+                _LabSakConnection = new OleDbConnection(ConnectionString);
+                _LabSakConnection.Open();
             }
             catch (Exception e)
             {
@@ -159,8 +160,8 @@ namespace LabsakPdfClient
 
         /// <summary>
         /// Every waiting row with a non-empty GroupId becomes one merge-and-email order per group.
-        /// Afterwards all rows of the group are deleted whether or not the order succeeded, so a
-        /// failed merge is never retried.
+        /// Afterwards the rows of the group are deleted, unless the order failed: then they stay
+        /// waiting and are ordered again on the next pass.
         /// </summary>
         public void ProcessGroupedDocsForMerging()
         {
@@ -202,9 +203,9 @@ namespace LabsakPdfClient
                     // Order merging with email to ourselves
                     if (EmailTo != "")
                     {
-                        if (OrderPdfByEmail(EmailTo, "Innkalling", files.ToArray(),DocInDatabase))
+                        if (!OrderPdfByEmail(EmailTo, "Innkalling", files.ToArray(),DocInDatabase))
                         {
-
+                            continue;
                         }
                     }
                     foreach (DataRow row in grouprows)
@@ -342,7 +343,7 @@ namespace LabsakPdfClient
 
         /// <summary>
         /// Returns null on any error, including a missing row, because Read() returning false makes
-        /// GetBytes throw. Callers treat null as "no data".
+        /// GetBytes throw; the reader is closed then too. Callers treat null as "no data".
         /// </summary>
         private byte[] GetDocData(int docId)
         {
@@ -351,14 +352,16 @@ namespace LabsakPdfClient
                 string sql = "SELECT DocData FROM tbDokumenter WHERE Id = ?";
                 OleDbCommand cmd = new OleDbCommand(sql, _LabSakConnection);
                 cmd.Parameters.AddWithValue("@DocId", docId);
-                OleDbDataReader reader = cmd.ExecuteReader();
-                reader.Read();
-                // GetBytes with a null buffer returns the field's total length, which is used to
-                // size the array before the real copy.
-                byte[] data = new byte[reader.GetBytes(0, 0, null, 0, Int32.MaxValue)];
-                reader.GetBytes(0, 0, data, 0, data.Length);
-                reader.Close();
-                return data;
+                using (OleDbDataReader reader = cmd.ExecuteReader())
+                {
+                    reader.Read();
+                    // GetBytes with a null buffer returns the field's total length, which is used
+                    // to size the array before the real copy.
+                    byte[] data = new byte[reader.GetBytes(0, 0, null, 0, Int32.MaxValue)];
+                    reader.GetBytes(0, 0, data, 0, data.Length);
+                    reader.Close();
+                    return data;
+                }
             }
             catch (Exception e)
             {
@@ -568,6 +571,7 @@ namespace LabsakPdfClient
                 }
                 else
                     ok = true;
+                ((ICommunicationObject)client).Close();
             }
             catch (Exception ex)
             {
@@ -640,6 +644,7 @@ namespace LabsakPdfClient
                     if (pdf.OrderMessage == "alt ok")
                         ok = true;
                 }
+                ((ICommunicationObject)client).Close();
             }
             catch (Exception ex)
             {
@@ -697,6 +702,7 @@ namespace LabsakPdfClient
                     else
                         ok = true;
                 }
+                ((ICommunicationObject)client).Close();
             }
             catch (Exception ex)
             {

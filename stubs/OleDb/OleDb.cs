@@ -83,7 +83,7 @@ namespace System.Data.OleDb
         }
     }
 
-    public class OleDbDataReader
+    public class OleDbDataReader : IDisposable
     {
         private readonly DataTableReader reader;
 
@@ -105,6 +105,11 @@ namespace System.Data.OleDb
         public void Close()
         {
             reader.Close();
+        }
+
+        public void Dispose()
+        {
+            Close();
         }
     }
 

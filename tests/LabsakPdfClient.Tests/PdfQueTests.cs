@@ -6,6 +6,7 @@ using System.Security.Cryptography;
 using System.Text;
 using System.Text.RegularExpressions;
 using System.Windows.Forms;
+using MySqlConnector;
 using Xunit;
 
 namespace LabsakPdfClient.Tests
@@ -89,6 +90,24 @@ namespace LabsakPdfClient.Tests
         }
 
         [Fact]
+        public void QueMadeWhileTheDatabaseIsUnreachableWorksTheFolderOnceItIsBack()
+        {
+            WriteDocument("senere.txt", "Kom senere");
+            db.AddRow(LabsakFixture.UserId, "senere.txt", 13);
+            ProgramSettings settings = new ProgramSettings();
+            // A pool of one connection, held here, so the queue's first Open times out.
+            string pool = ";Maximum Pool Size=1;Connection Timeout=1";
+            PdfQue que;
+            using (MySqlConnection busy = new MySqlConnection("Server=127.0.0.1;Database=labsak_test;User Id=labora;Password=<password>" + pool))
+            {
+                busy.Open();
+                que = new PdfQue(settings.LabSakConnectionString + pool, settings.UserId, settings.DocumentPath);
+            }
+            que.ProcessQue();
+            Assert.Equal(1, Count("SELECT COUNT(*) FROM tbPdfDocuments WHERE DocId = 13"));
+        }
+
+        [Fact]
         public void LockedFileGoesBackToWaitingWithOneMoreRetry()
         {
             string path = WriteDocument("opptatt.txt", "I bruk");
@@ -154,6 +173,17 @@ namespace LabsakPdfClient.Tests
             File.WriteAllBytes(pdf, Convert.FromBase64String(Regex.Replace(body.Substring(0, body.IndexOf("--")), @"\s", "")));
             Process info = Process.Start(new ProcessStartInfo("pdfinfo", pdf) { UseShellExecute = false, RedirectStandardOutput = true });
             Assert.Matches(@"Pages:\s+2\b", info.StandardOutput.ReadToEnd());
+        }
+
+        [Fact]
+        public void GroupWhoseOrderFailsStaysWaiting()
+        {
+            Guid group = Guid.NewGuid();
+            db.AddRow(LabsakFixture.UserId, "borte1.txt", 43, group, email: "styret@example.com");
+            db.AddRow(LabsakFixture.UserId, "borte2.txt", 44, group, email: "styret@example.com");
+            NewQue().ProcessGroupedDocsForMerging();
+            Assert.Equal(2, Count("SELECT COUNT(*) FROM tblPdfQue WHERE QueStatus = 0"));
+            Assert.Empty(Directory.GetFiles(db.PickupFolder));
         }
 
         [Fact]
