@@ -24,8 +24,11 @@ namespace DMTransferClient
                     LabSakData.Entities.DocumasterSettings settings = sess.Query<LabSakData.Entities.DocumasterSettings>().Select(s => s).FirstOrDefault();
                     // A stored row's id cannot be altered, so a row under another id is replaced.
                     if (settings != null && settings.Id != customerId)
+                    {
                         sess.Delete(settings);
-                    if (settings == null || settings.Id != customerId)
+                        settings = null;
+                    }
+                    if (settings == null)
                         settings = new LabSakData.Entities.DocumasterSettings();
                     settings.Id = customerId;
                     settings.Activate = activateDM;
