@@ -186,18 +186,16 @@ namespace LabsakPdfClient
                     List < RemoteFileInfo > files = new List<RemoteFileInfo>();
                     bool DocInDatabase = false;
                     string EmailTo = "";
-                    foreach (DataRow row in grouprows)
+                    foreach (DataRow dr in grouprows)
                     {
-                        DataRow dr = row;
                         // Only the last row's values are kept, so DocInDatabase and SendToEmail
                         // are taken to be the same for every row of a group.
                         DocInDatabase = (bool)dr["DocInDatabase"];
                         EmailTo = (string)dr["SendToEmail"];
                         RemoteFileInfo file = new RemoteFileInfo();
-                        string Path= System.IO.Path.Combine(_DocumentPath, (string)dr["Filename"]);
-                        file.FileName = Path;
+                        file.FileName = Path.Combine(_DocumentPath, (string)dr["Filename"]);
                         file.DocId = (int)dr["DocId"];
-                        file.FileExtension = System.IO.Path.GetExtension(file.FileName);
+                        file.FileExtension = Path.GetExtension(file.FileName);
                         files.Add(file);
                     }
                     // Order merging with email to ourselves
@@ -208,9 +206,8 @@ namespace LabsakPdfClient
                             continue;
                         }
                     }
-                    foreach (DataRow row in grouprows)
+                    foreach (DataRow dr in grouprows)
                     {
-                        DataRow dr = row;
                         RemoveFromQue((Guid)dr["Pk_QueId"]);
                     }
                 }
@@ -305,11 +302,11 @@ namespace LabsakPdfClient
                                     // Joined by plain concatenation, so DocumentPath must end with
                                     // a separator. ProgramSettings adds "Document\" to achieve
                                     // this.
-                                    string Path = _DocumentPath +(string)row["Filename"];
+                                    string FilePath = _DocumentPath +(string)row["Filename"];
                                     // Read from folder path, check if file is locked, if not create pdf
-                                    if (!IsFileLocked(new FileInfo(Path)))
+                                    if (!IsFileLocked(new FileInfo(FilePath)))
                                     {
-                                        if (CreatePdf(Path, DocId, AlisteId, AKode, DocName, UserId))
+                                        if (CreatePdf(FilePath, DocId, AlisteId, AKode, DocName, UserId))
                                         {
                                             RemoveFromQue(QueId);
                                         }
@@ -491,11 +488,9 @@ namespace LabsakPdfClient
         /// </summary>
         private bool FileHasChanged(int DocId, byte[] filedata, out string filechecksum)
         {
-            filechecksum = "";
             string CurrentChecksum = GetCurrentCheckSum(DocId);
-            string fileChecksum = FileChecksum.GenerateChecksum(new MemoryStream(filedata));
-            filechecksum = fileChecksum;
-            return  (CurrentChecksum != fileChecksum);            
+            filechecksum = FileChecksum.GenerateChecksum(new MemoryStream(filedata));
+            return  (CurrentChecksum != filechecksum);            
         }
         /// <summary>
         /// Reads the stream to hash it, which leaves its position moved. The caller must rewind
@@ -503,11 +498,9 @@ namespace LabsakPdfClient
         /// </summary>
         private bool FileHasChanged(int DocId, FileStream fs, out string filechecksum)
         {
-            filechecksum = "";
             string CurrentChecksum = GetCurrentCheckSum(DocId);
-            string fileChecksum = FileChecksum.GenerateChecksum(fs);
-            filechecksum = fileChecksum;            
-            return (CurrentChecksum != fileChecksum);
+            filechecksum = FileChecksum.GenerateChecksum(fs);
+            return (CurrentChecksum != filechecksum);
         }
 
         /// <summary>
@@ -543,7 +536,6 @@ namespace LabsakPdfClient
             try
             {
                 IPdfService client = new PdfServiceClient();
-                PdfMergeJob job = new PdfMergeJob();
                 string filechecksum = "";
                 RemoteFileInfo fileinfo = new RemoteFileInfo();
                 fileinfo.FileName = Filename;
@@ -624,10 +616,7 @@ namespace LabsakPdfClient
                                 // Vi må bruke en egen method for store filer
                                 RemoteSimpleFileInfo1 filename = client.UploadMergeFile(fileinfo);
                                 if (filename.FileName != "")
-                                {
-                                    RemoteSimpleFileInfo fileinf = new RemoteSimpleFileInfo { FileName = filename.FileName };
-                                    Filelist.Add(fileinf);
-                                }
+                                    Filelist.Add(new RemoteSimpleFileInfo { FileName = filename.FileName });
                             }                           
                         }
                         else
