@@ -77,24 +77,24 @@ namespace DMTransferClient
             {
                 System.ServiceModel.BasicHttpBinding binding1 = new System.ServiceModel.BasicHttpBinding();
                 binding1.Name = "MyServicesSoap";
-                binding1.CloseTimeout = System.TimeSpan.FromMinutes((double)1);
-                binding1.OpenTimeout = System.TimeSpan.FromMinutes((double)1);
-                binding1.ReceiveTimeout = System.TimeSpan.FromMinutes((double)1);
-                binding1.SendTimeout = System.TimeSpan.FromMinutes((double)1);
+                binding1.CloseTimeout = System.TimeSpan.FromMinutes(1);
+                binding1.OpenTimeout = System.TimeSpan.FromMinutes(1);
+                binding1.ReceiveTimeout = System.TimeSpan.FromMinutes(1);
+                binding1.SendTimeout = System.TimeSpan.FromMinutes(1);
                 binding1.AllowCookies = false;
                 binding1.BypassProxyOnLocal = false;
                 binding1.HostNameComparisonMode = System.ServiceModel.HostNameComparisonMode.StrongWildcard;
-                binding1.MaxBufferSize = ((int)(65536));
-                binding1.MaxBufferPoolSize = ((long)(524288));
+                binding1.MaxBufferSize = 65536;
+                binding1.MaxBufferPoolSize = 524288;
                 binding1.MessageEncoding = System.ServiceModel.WSMessageEncoding.Text;
                 binding1.TextEncoding = System.Text.Encoding.UTF8;
                 binding1.TransferMode = System.ServiceModel.TransferMode.Buffered;
                 binding1.UseDefaultWebProxy = true;
-                binding1.ReaderQuotas.MaxDepth = ((int)(32));
-                binding1.ReaderQuotas.MaxStringContentLength = ((int)(8192));
-                binding1.ReaderQuotas.MaxArrayLength = ((int)(16384));
-                binding1.ReaderQuotas.MaxBytesPerRead = ((int)(4096));
-                binding1.ReaderQuotas.MaxNameTableCharCount = ((int)(16384));
+                binding1.ReaderQuotas.MaxDepth = 32;
+                binding1.ReaderQuotas.MaxStringContentLength = 8192;
+                binding1.ReaderQuotas.MaxArrayLength = 16384;
+                binding1.ReaderQuotas.MaxBytesPerRead = 4096;
+                binding1.ReaderQuotas.MaxNameTableCharCount = 16384;
                 // Transport security means the endpoint must be HTTPS; the message credential
                 // settings below have no effect in this mode.
                 binding1.Security.Mode = System.ServiceModel.BasicHttpSecurityMode.Transport;
@@ -118,7 +118,7 @@ namespace DMTransferClient
                 }
                 db.Close();
             }
-            catch (Exception ex)
+            catch (Exception)
             {
             }
         }
@@ -147,7 +147,7 @@ namespace DMTransferClient
             {
                 result = DBUtils.GetScalarFromSql<Guid>(connectionstring, "SELECT TOP(1) Id FROM DocumasterSettings", false, new List<SqlParameter>().ToArray());
             }
-            catch (Exception ex)
+            catch (Exception)
             {
                 throw;
             }
@@ -205,7 +205,7 @@ namespace DMTransferClient
                             await ReadSettings(_LabSakSettings.CustomerId);
                         }).GetAwaiter().GetResult();
                     }
-                    catch (Exception ex)
+                    catch (Exception)
                     {
                         throw;
                     }
@@ -586,14 +586,14 @@ namespace DMTransferClient
         /// </summary>
         string GetNextNumber(int ArkivId)
         {
-            var NextYear = DateTime.Now.ToString("yy");
-            string nextNr = NextYear + "/00001";
+            var thisYear = DateTime.Now.ToString("yy");
+            string nextNr = thisYear + "/00001";
 
-            DateTime firsDate = new DateTime(DateTime.Now.Year, 1, 1);
+            DateTime firstDate = new DateTime(DateTime.Now.Year, 1, 1);
             DateTime lastDate = new DateTime(DateTime.Now.Year + 1, 1, 1);
 
             var omax = DBUtils.GetScalarFromSql<string>(_LabSakSettings.LabSakConnectionString, "SELECT Max(Saksnummer) FROM tbArkivsaker WHERE Saksdato >= @StartDate AND Saksdato < @EndDate AND AListeId = @ArkivId", false,
-                new SqlParameter("StartDate", firsDate),
+                new SqlParameter("StartDate", firstDate),
                 new SqlParameter("EndDate", lastDate),
                 new SqlParameter("ArkivId", ArkivId));
 
@@ -603,7 +603,7 @@ namespace DMTransferClient
                 int lopeNr = int.Parse(omax.Substring(3, 5));
                 lopeNr++;
 
-                nextNr = string.Format("{0}/{1}", DateTime.Now.ToString("yy"), lopeNr.ToString().PadLeft(5, '0'));
+                nextNr = string.Format("{0}/{1}", thisYear, lopeNr.ToString().PadLeft(5, '0'));
             }
             return nextNr;
         }
@@ -801,8 +801,6 @@ namespace DMTransferClient
 
         public LabSakResult CloseCase(int AlisteId, int ACaseId)
         {
-            LabSakResult result = new LabSakResult();
-
             // A new helper is built on each call; the queue handler passed in may be null.
             CaseHelper ch = new CaseHelper(_sf, _qh, GetConnection(), _LabSakSettings);
             return ch.CloseCase(AlisteId, ACaseId, GetLinkedDocumasterSerieIdInternal(AlisteId));
