@@ -67,7 +67,7 @@ namespace DMTransferClient {
         /// Lists only meetings dated up to now, newest first. The Protokoll bit is the approved
         /// flag.
         /// </summary>
-        private void LoadProtoCols(int utvalgsId) {
+        private void LoadProtocols(int utvalgsId) {
             Protocols.Clear();
             var reader = DBUtils.GetReaderFromSql(this._LabsakSettings.LabSakConnectionString,
                                                             @"SELECT ID,UtvalgsId,Dato, Protokoll FROM tbMøter WHERE Dato <= @Dato AND UtvalgsID = @UtvalgsId ORDER BY Dato DESC", false,
@@ -107,7 +107,7 @@ namespace DMTransferClient {
         private void cmbUtvalg_SelectionChanged(object sender,SelectionChangedEventArgs e) {
             // AddedItems is empty when the selection is cleared, so no reload happens then.
             if(e.AddedItems != null && e.AddedItems.Count > 0) {
-                LoadProtoCols((e.AddedItems[0] as Utvalg).Id);
+                LoadProtocols((e.AddedItems[0] as Utvalg).Id);
             }
         }
 
@@ -121,8 +121,6 @@ namespace DMTransferClient {
         /// </summary>
         private void btnConfirm_Click(object sender,RoutedEventArgs e) {
             bool transferOk = false;
-            SqlConnection con = new SqlConnection(_LabsakSettings.LabSakConnectionString);
-            con.Open();
             Protocol aMeeting = (sender as FrameworkElement).DataContext as Protocol;
             MessageBoxResult mbRes = MessageBox.Show("Vil du godkjenne møtebok? (valget kan ikke angres)","Godkjenne møtebok",MessageBoxButton.YesNo);
             if(mbRes == MessageBoxResult.Yes) {
@@ -163,7 +161,6 @@ namespace DMTransferClient {
                     }
                 },ProgressDialogSettings.WithSubLabel);
             }
-            con.Close();
         }
 
         private void btnClose_Click(object sender,RoutedEventArgs e) {
