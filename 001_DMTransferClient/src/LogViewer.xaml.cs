@@ -47,8 +47,7 @@ namespace DMTransferClient
             string allLogLines = "";
             foreach (LogItem item in LogItems)
             {
-                string logline = "";
-                logline = item.LogDate + " | " + item.LogMessage;
+                string logline = item.LogDate + " | " + item.LogMessage;
                 allLogLines += logline + "\r\n";
             }
             Clipboard.SetDataObject(allLogLines, true);
